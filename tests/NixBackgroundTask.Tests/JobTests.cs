@@ -81,6 +81,15 @@ public class JobTests
     }
 
     [Fact]
+    public void MaintenancePostsAndSavesChangedChannel()
+    {
+        localSettings.Values["ChannelUri"] = "stale";
+        BackgroundTaskRegistration.Fire<MaintenanceTrigger>(null);
+        Assert.Equal(ChannelPost, posts.Last());
+        Assert.Equal(channelUri, localSettings.Values["ChannelUri"]);
+    }
+
+    [Fact]
     public void UnRegisterAllTaskRemovesRegistrations()
     {
         new BackgroundHelper().UnRegisterAllTask();
