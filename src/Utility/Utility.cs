@@ -49,7 +49,7 @@ namespace Utility.Common
             }
         }
 
-        // the settings the MDM puts for this app, or null when there are none
+        // the MDM's settings for this app, or null
         public static ApplicationDataContainerSettings GetManagedSettings()
         {
             return ApplicationData.Current.LocalSettings.Containers.TryGetValue("Managed.App.Settings", out ApplicationDataContainer container) ? container.Values : null;

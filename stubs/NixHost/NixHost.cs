@@ -13,10 +13,7 @@ settings.Values["DeviceID"] = args[2];
 
 new BackgroundHelper().InitPushNotification(args[0], args[1], args[2]);
 Console.WriteLine("ChannelUri: " + localSettings.Values["ChannelUri"]);
-foreach (BackgroundTaskRegistration task in BackgroundTaskRegistration.AllTasks.Values)
-{
-    Console.WriteLine("Task " + task.Name + ": " + task.EntryPoint);
-}
+Console.WriteLine("Tasks: " + string.Join(", ", BackgroundTaskRegistration.AllTasks.Values.Select(task => task.EntryPoint)));
 
 string line;
 while ((line = Console.ReadLine()) != null)

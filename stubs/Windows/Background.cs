@@ -1,5 +1,4 @@
-// Stand-in for Windows' background tasks: registrations in memory; Fire does Windows' part,
-// running each task registered on a trigger of that kind, found by its entry point.
+// Stand-in for Windows' background tasks: registrations in memory; Fire runs each task on that trigger.
 namespace Windows.ApplicationModel.Background
 {
     public interface IBackgroundTask { void Run(IBackgroundTaskInstance taskInstance); }
