@@ -14,7 +14,7 @@ namespace NixBackgroundTask
             try
             {
                 PushNotificationChannel channel = await PushNotificationChannelManager.CreatePushNotificationChannelForApplicationAsync();
-                ApplicationDataContainerSettings settings = Utility.Common.Utility.GetManagedSettings();
+                IDictionary<string, object> settings = Utility.Common.Utility.GetManagedSettings();
 
                 new BackgroundHelper().ExecuteChannelOperation(channel, (string)settings["MDMUrl"], (string)settings["CustomerID"], (string)settings["DeviceID"]);
             }

@@ -37,7 +37,7 @@ namespace Utility.Common
         {
             try
             {
-                ApplicationDataContainerSettings settings = GetManagedSettings();
+                IDictionary<string, object> settings = GetManagedSettings();
                 if (settings != null)
                 {
                     Post(settings["MDMUrl"] + "/JobResponse", new() { ["JobID"] = jobID, ["CustomerID"] = (string)settings["CustomerID"], ["DeviceID"] = (string)settings["DeviceID"] });
@@ -50,7 +50,7 @@ namespace Utility.Common
         }
 
         // the MDM's settings for this app, or null
-        public static ApplicationDataContainerSettings GetManagedSettings()
+        public static IDictionary<string, object> GetManagedSettings()
         {
             return ApplicationData.Current.LocalSettings.Containers.TryGetValue("Managed.App.Settings", out ApplicationDataContainer container) ? container.Values : null;
         }
