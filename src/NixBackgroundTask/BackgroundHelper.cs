@@ -22,9 +22,16 @@ namespace NixBackgroundTask
 
         public async void InitPushNotification(string mdmUrl, string customerID, string deviceID)
         {
-            PushNotificationChannel channel = await PushNotificationChannelManager.CreatePushNotificationChannelForApplicationAsync();
+            try
+            {
+                PushNotificationChannel channel = await PushNotificationChannelManager.CreatePushNotificationChannelForApplicationAsync();
 
-            ExecuteChannelOperation(channel, mdmUrl, customerID, deviceID);
+                ExecuteChannelOperation(channel, mdmUrl, customerID, deviceID);
+            }
+            catch (Exception ex)
+            {
+                Logger.LogException(ex);
+            }
 
             RegisterPushNotificationTask();
             RegisterPushNotificationMaintenanceTask();
