@@ -11,6 +11,7 @@ namespace NixBackgroundTask
         // called from OS on the maintenance trigger: posts a changed channel URI to the MDM
         public async void Run(IBackgroundTaskInstance taskInstance)
         {
+            BackgroundTaskDeferral deferral = taskInstance.GetDeferral();
             try
             {
                 PushNotificationChannel channel = await PushNotificationChannelManager.CreatePushNotificationChannelForApplicationAsync();
@@ -22,6 +23,7 @@ namespace NixBackgroundTask
             {
                 Logger.LogException(ex);
             }
+            deferral.Complete();
         }
     }
 }

@@ -14,6 +14,7 @@ namespace NixBackgroundTask
         // called from OS to launch background task
         public async void Run(IBackgroundTaskInstance taskInstance)
         {
+            BackgroundTaskDeferral deferral = taskInstance.GetDeferral();
             taskInstance.Canceled += TaskInstance_Canceled;
             RawNotification psdetails = (RawNotification)taskInstance.TriggerDetails;
 
@@ -64,6 +65,7 @@ namespace NixBackgroundTask
                     }
                 }
             }
+            deferral.Complete();
         }
 
         private void DeleteContainer()

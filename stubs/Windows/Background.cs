@@ -7,7 +7,10 @@ namespace Windows.ApplicationModel.Background
     {
         object TriggerDetails { get; }
         event BackgroundTaskCanceledEventHandler Canceled;
+        BackgroundTaskDeferral GetDeferral();
     }
+
+    public sealed class BackgroundTaskDeferral { public void Complete() { } }
 
     public delegate void BackgroundTaskCanceledEventHandler(IBackgroundTaskInstance sender, BackgroundTaskCancellationReason reason);
 
@@ -74,6 +77,7 @@ namespace Windows.ApplicationModel.Background
         {
             public object TriggerDetails { get; } = triggerDetails;
             public event BackgroundTaskCanceledEventHandler Canceled { add { } remove { } }
+            public BackgroundTaskDeferral GetDeferral() => new();
         }
     }
 }
