@@ -42,14 +42,14 @@ namespace NixBackgroundTask
             try
             {
                 string currentUri = GetCurrentUri();
-                string duplicateUri = channel.Uri;
+                string channelUri = channel.Uri;
 
-                if (currentUri != duplicateUri)
+                if (currentUri != channelUri)
                 {
-                    if (Utility.Common.Utility.PostToPushNotificationHandler(duplicateUri, mdmUrl, customerID, deviceId)
+                    if (Utility.Common.Utility.PostToPushNotificationHandler(channelUri, mdmUrl, customerID, deviceId)
                         .Equals("PushNotification Uri Updated Succesfully"))
                     {
-                        UpdateUri(duplicateUri);
+                        UpdateUri(channelUri);
                     }
                 }
             }
@@ -137,9 +137,9 @@ namespace NixBackgroundTask
 
                 if (!isRegistered)
                 {
-                    var x = await BackgroundExecutionManager.RequestAccessAsync();
+                    var accessStatus = await BackgroundExecutionManager.RequestAccessAsync();
 
-                    switch (x)
+                    switch (accessStatus)
                     {
                         case BackgroundAccessStatus.DeniedByUser:
                         case BackgroundAccessStatus.Unspecified:
