@@ -36,7 +36,7 @@ namespace NixBackgroundTask
                     {
                         case "LaunchApplication":
                             {
-                                bool result = await LaunchSureVideo();
+                                await LaunchSureVideo();
 
                                 Utility.Common.Utility.SendResponseToMDM(JobID);
 
@@ -50,7 +50,7 @@ namespace NixBackgroundTask
 
                                 string DataToBeSearched = Utility.Common.Utility.GetKeyValue(notificationDict, "ResponseData");
 
-                                bool result = await LaunchApplication(DataToBeSearched);
+                                await LaunchApplication(DataToBeSearched);
 
                                 Logger.LogMessage("Installer Launched From PushNotification");
                             }
@@ -92,9 +92,7 @@ namespace NixBackgroundTask
             {
                 var uri = new Uri(@"calnevan-surevideotask://MainPage");
 
-                bool success = await Windows.System.Launcher.LaunchUriAsync(uri);
-
-                return success;
+                return await Windows.System.Launcher.LaunchUriAsync(uri);
             }
             catch (Exception)
             {
@@ -106,9 +104,7 @@ namespace NixBackgroundTask
         {
             var uri = new Uri("calnevan.nix://" + Url);
 
-            bool success = await Windows.System.Launcher.LaunchUriAsync(uri);
-
-            return success;
+            return await Windows.System.Launcher.LaunchUriAsync(uri);
         }
     }
 }
